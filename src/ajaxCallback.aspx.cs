@@ -8,7 +8,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using BaseClass;
 using BaseClass.Data;
-using BaseClass.Util;
+using Convert = System.Convert;
 
 /// <summary>
 /// 執行Ajax機制之副程式

@@ -2,7 +2,6 @@ namespace ASP {
     using System.Web;
     using System.Web.Caching;
     using System.Web.DynamicData;
-    using System.Web.HtmlControls;
     using System.Web.Mail;
     using System.Web.Profile;
     using System.Web.Security;
