@@ -217,6 +217,7 @@ public class Common_UserControls_bannerMenu : System.Web.UI.UserControl
         sSql += " from SYS_PGM A";
         sSql += " where PGM_SYSTYPE=?";
         sSql += " and PGM_PARENT=?";
+        sSql += " and PGM_ID != PGM_PARENT";
         if (_sGroup != "administrator")
         {
             sSql += " and PGM_KIND=1  ";
