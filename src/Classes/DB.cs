@@ -6,7 +6,7 @@ using System.Data.Odbc;
 namespace BaseClass.Data
 {
     /// <summary>
-    /// Runs SQL through ODBC, binding the ? marks to the parameters in list order. No call throws:
+    /// Runs SQL through ODBC, binding the ? marks to the parameters in list order. No query throws:
     /// a failed one returns false or the default and leaves its error in Exception.
     /// </summary>
     public class DB
@@ -23,9 +23,16 @@ namespace BaseClass.Data
             _connStr = connStr;
         }
 
+        /// <summary>
+        /// Throws when the database cannot be reached.
+        /// </summary>
         /// <param name="connStr">an ODBC connection string, as ProjSettings.GetOdbcConnSettings gives it</param>
         public static DB CreateDB(string connStr)
         {
+            using (OdbcConnection conn = new OdbcConnection(connStr))
+            {
+                conn.Open();
+            }
             return new DB(connStr);
         }
 
