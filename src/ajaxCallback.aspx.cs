@@ -76,13 +76,14 @@ public class Common_UserControls_ajaxCallback : ProjBasePage
                 sResult += ProjSettings.SystemProjectTitle;
                 break;
             case "counter":
-                // "counter" blocks, checking once a second, until the total changes, so the
-                // request can wait as long as no new visit is counted.
+                // "counter" waits, checking once a second, until the total changes or 30 seconds
+                // have passed, then answers the counts as they stand.
                 string iTEMP = GetTotal("total").ToString().PadLeft(8, '0');
+                int iWait = 30;
                 do
                 {
                     System.Threading.Thread.Sleep(1000);
-                } while (iTEMP == GetTotal("total").ToString().PadLeft(8, '0'));
+                } while (--iWait > 0 && iTEMP == GetTotal("total").ToString().PadLeft(8, '0'));
 
                 // Each count is padded to 8 digits before turning into images; 123 becomes
                 // 00000123.
