@@ -255,7 +255,7 @@ public partial class Common_UserControls_loginModule : ProjBasePage
         if (Uri.TryCreate(url, UriKind.Absolute, out target)
             && (target.Scheme == Uri.UriSchemeHttp || target.Scheme == Uri.UriSchemeHttps)
             && string.Equals(target.Host, Request.Url.Host, StringComparison.OrdinalIgnoreCase)
-            && referer.Split('/')[3] == url.Split('/')[3])
+            && referer.Split('/')[3] == url.Split('/').ElementAtOrDefault(3))
         {
             gotoURL = url.ToLower().Contains("login.aspx") ? ProjSettings.ResoveURL("default.htm", this.Page) : url.Contains("first=true") ? url : url + (url.Contains("?") ? "&" : "?") + "first=true";
         }
