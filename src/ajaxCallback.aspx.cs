@@ -78,20 +78,20 @@ public class Common_UserControls_ajaxCallback : ProjBasePage
             case "counter":
                 // "counter" waits, checking once a second, until the total changes or 30 seconds
                 // have passed, then answers the counts as they stand.
-                string iTEMP = GetTotal("total").ToString().PadLeft(8, '0');
+                string sStartTotal = GetTotal("total").PadLeft(8, '0');
                 int iWait = 30;
                 do
                 {
                     System.Threading.Thread.Sleep(1000);
-                } while (--iWait > 0 && iTEMP == GetTotal("total").ToString().PadLeft(8, '0'));
+                } while (--iWait > 0 && sStartTotal == GetTotal("total").PadLeft(8, '0'));
 
                 // Each count is padded to 8 digits before turning into images; 123 becomes
                 // 00000123.
-                sResult += "線上人數：" + ShowCounter(GetTotal("online").ToString().PadLeft(8, '0')) + "<br/>";
+                sResult += "線上人數：" + ShowCounter(GetTotal("online").PadLeft(8, '0')) + "<br/>";
                 sResult += ",今日累計：" + ShowCounter(GetTotal("today").PadLeft(8, '0')) + "<br/>";
                 sResult += ",本週累計：" + ShowCounter(GetTotal("week").PadLeft(8, '0')) + "<br/>";
                 sResult += ",本月累計：" + ShowCounter(GetTotal("month").PadLeft(8, '0')) + "<br/>";
-                sResult += ",開站至今：" + ShowCounter(GetTotal("total").ToString().PadLeft(8, '0')) + "<br/>";
+                sResult += ",開站至今：" + ShowCounter(GetTotal("total").PadLeft(8, '0')) + "<br/>";
                 break;
             case "dospecial":
                 sResult += UrlEncode(m_KeyValue);
