@@ -33,10 +33,9 @@ public class Common_UserControls_bannerMenu : System.Web.UI.UserControl
     protected void Page_Load(object sender, EventArgs e)
     {
         #region 產生作業清單
-        DataTable dt = new DataTable();
         // GetRootTable returns null on a query failure, which the else branch at the end turns
         // into a single error item.
-        dt = this.GetRootTable();
+        DataTable dt = this.GetRootTable();
 
         HtmlGenericControl ul = new HtmlGenericControl();
         ul.TagName = "ul";
@@ -52,10 +51,9 @@ public class Common_UserControls_bannerMenu : System.Web.UI.UserControl
                     HtmlGenericControl li = new HtmlGenericControl();
                     li.TagName = "li";
                     
-                    DataTable t = new DataTable();
                     // A null result here means the child query failed, not that there are no
                     // children; an empty table means none.
-                    t = this.GetTreeTable(row["PGM_ID"].ToString());
+                    DataTable t = this.GetTreeTable(row["PGM_ID"].ToString());
 
                     if (t != null)
                     {
@@ -132,12 +130,11 @@ public class Common_UserControls_bannerMenu : System.Web.UI.UserControl
 
         // All items go into one cell of the table declared in the markup, so the menu renders
         // where that table sits.
-        HtmlTable tbl = tableBannerMenu;
         HtmlTableRow cR = new HtmlTableRow();
         HtmlTableCell tCell = new HtmlTableCell();
         tCell.Controls.Add(ul);
         cR.Controls.Add(tCell);
-        tbl.Controls.Add(cR);
+        tableBannerMenu.Controls.Add(cR);
 
         #endregion
     }
