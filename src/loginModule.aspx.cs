@@ -73,7 +73,6 @@ public partial class Common_UserControls_loginModule : ProjBasePage
     private string AjaxCallBack(string userId, string password, string sSelect)
     {
         string sResult = "";
-        ProjBasePage pbPage = (Page as ProjBasePage);
         
         //帳號密碼驗證
         switch (SignOn(BaseClass.Text.SecureText(userId), BaseClass.Text.SecureText(password)))
@@ -86,7 +85,7 @@ public partial class Common_UserControls_loginModule : ProjBasePage
                 if (sResult == "" && userId.ToUpper() == password.ToUpper())
                 {
                     // 系統帳號密碼一致，叫出變更密碼視窗 
-                    string gotoURL = ProjSettings.ResoveURL(string.Format("Modules/Main/ShowModalDialog.aspx?url={0}", pbPage.UrlEncode(ProjSettings.ResoveURL(string.Format("Modules/Main/dw/ChangePwd.aspx?st_no={0}", pbPage.UrlEncode(BaseClass.Text.SecureText(userId))), Page))), Page);
+                    string gotoURL = ProjSettings.ResoveURL(string.Format("Modules/Main/ShowModalDialog.aspx?url={0}", UrlEncode(ProjSettings.ResoveURL(string.Format("Modules/Main/dw/ChangePwd.aspx?st_no={0}", UrlEncode(BaseClass.Text.SecureText(userId))), Page))), Page);
                     sResult = "changePWD," + gotoURL;
                 }
                 //判斷是否權限只有一個系統性質
@@ -136,9 +135,6 @@ public partial class Common_UserControls_loginModule : ProjBasePage
     }
     private string SignOn(string userId, string password)
     {
-
-        ProjBasePage pbPage = (this.Page as ProjBasePage);
-
         try
         {
             BaseClass.Data.DB db = BaseClass.Data.DB.CreateDB(ProjSettings.GetOdbcConnSettings(ProjSettings.DsnKinds.Default));
@@ -192,7 +188,7 @@ public partial class Common_UserControls_loginModule : ProjBasePage
         catch (Exception ex)
         {
             sError = "登入失敗！<br/>" + ProjSettings.ErrorMsg.Replace("@", ex.Message);
-            pbPage.WriteErrorLog(ex);
+            WriteErrorLog(ex);
             return "break";
         }
     }
@@ -244,7 +240,6 @@ public partial class Common_UserControls_loginModule : ProjBasePage
 
     private void doLogIn(string userId, string code, string url, string sSelect)
     {
-        ProjBasePage pbPage = (this.Page as ProjBasePage);
         string gotoURL = "";
         string referer = Request.Url.ToString();
         BaseClass.Data.DBParams @params;
@@ -273,7 +268,7 @@ public partial class Common_UserControls_loginModule : ProjBasePage
         @params.Add(new BaseClass.Data.DBParam("@CF_RADOM", code));
         if (!db.Query(SQL, @params.ToArray()))
         {
-            Response.Redirect(ProjSettings.ResoveURL("Modules/Main/Error.aspx?msg=", this.Page) + pbPage.UrlEncode("驗證失敗<br/>請重新登入系統"));
+            Response.Redirect(ProjSettings.ResoveURL("Modules/Main/Error.aspx?msg=", this.Page) + UrlEncode("驗證失敗<br/>請重新登入系統"));
         }
         //刪除確認碼
         SQL = "";
@@ -299,14 +294,13 @@ public partial class Common_UserControls_loginModule : ProjBasePage
                 break;
             //驗證失敗
             case "break":
-                Response.Redirect(ProjSettings.ResoveURL("Modules/Main/Error.aspx?msg=", this.Page) + pbPage.UrlEncode(sError));
+                Response.Redirect(ProjSettings.ResoveURL("Modules/Main/Error.aspx?msg=", this.Page) + UrlEncode(sError));
                 break;
         }
     }
 
     private string SignOn(string userId)
     {
-        ProjBasePage pbPage = (this.Page as ProjBasePage);
         try
         {
             BaseClass.Data.DBParams @params;
@@ -339,7 +333,7 @@ public partial class Common_UserControls_loginModule : ProjBasePage
         catch (Exception ex)
         {
             sError = "登入失敗！<br/>" + ProjSettings.ErrorMsg.Replace("@", ex.Message);
-            pbPage.WriteErrorLog(ex);
+            WriteErrorLog(ex);
             return "break";
         }
     }
