@@ -241,7 +241,7 @@ public partial class Common_UserControls_loginModule : ProjBasePage
     private void doLogIn(string userId, string code, string url, string sSelect)
     {
         string gotoURL = "";
-        string referer = Request.Url.ToString();
+        string requestUrl = Request.Url.ToString();
         BaseClass.Data.DBParams @params;
         BaseClass.Data.DB db;
         string SQL, SignOnResult;
@@ -250,7 +250,7 @@ public partial class Common_UserControls_loginModule : ProjBasePage
         if (Uri.TryCreate(url, UriKind.Absolute, out target)
             && (target.Scheme == Uri.UriSchemeHttp || target.Scheme == Uri.UriSchemeHttps)
             && string.Equals(target.Host, Request.Url.Host, StringComparison.OrdinalIgnoreCase)
-            && referer.Split('/')[3] == url.Split('/').ElementAtOrDefault(3))
+            && requestUrl.Split('/')[3] == url.Split('/').ElementAtOrDefault(3))
         {
             gotoURL = url.ToLower().Contains("login.aspx") ? ProjSettings.ResoveURL("default.htm", this.Page) : url.Contains("first=true") ? url : url + (url.Contains("?") ? "&" : "?") + "first=true";
         }
